@@ -308,7 +308,7 @@ namespace FilteredPageReference.Pages
                 foreach (LanguageBranch language in languages)
                 {
                     ListItem li = new ListItem(language.Name, language.LanguageID);
-                    li.Selected = (Request.QueryString["epslanguage"] == language.LanguageID);
+                    li.Selected = (this.Language == language.LanguageID);
                     control.Items.Add(li);
                 }
             }

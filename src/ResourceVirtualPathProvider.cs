@@ -1,9 +1,7 @@
 using System;
-using System.Collections;
 using System.Linq;
 using System.Reflection;
 using System.Web;
-using System.Web.Caching;
 using System.Web.Hosting;
 
 [assembly: PreApplicationStartMethod(typeof(FilteredPageReference.ResourceVirtualPathProvider), "Register")]
@@ -40,17 +38,6 @@ namespace FilteredPageReference
             }
 
             return new ResourceVirtualFile(virtualPath, resourceName, false);
-        }
-
-        public override CacheDependency GetCacheDependency(string virtualPath, IEnumerable virtualPathDependencies, DateTime utcStart)
-        {
-            // An embedded file changes only with the assembly, which restarts the application.
-            if (GetResourceName(virtualPath) != null)
-            {
-                return null;
-            }
-
-            return Previous.GetCacheDependency(virtualPath, virtualPathDependencies, utcStart);
         }
 
         /// <summary>

@@ -102,12 +102,13 @@ namespace EPiServer.UI.WebControls
 
         protected override void Render(HtmlTextWriter writer)
         {
+            string targetId = Target.ClientID;
             Tab[] tabs = Controls.OfType<Tab>().ToArray();
             for (int i = 0; i < tabs.Length; i++)
             {
                 writer.Write(
                     "<a href=\"#\" onclick=\"var p = document.getElementById('{0}').children; for (var i = 0; i &lt; p.length; i++) p[i].style.display = i == {1} ? '' : 'none'; return false;\">{2}</a> ",
-                    Target.ClientID, i, HttpUtility.HtmlEncode(tabs[i].Text));
+                    targetId, i, HttpUtility.HtmlEncode(tabs[i].Text));
             }
         }
     }

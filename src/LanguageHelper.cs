@@ -10,7 +10,7 @@ namespace FilteredPageReference
     public static class LanguageHelper 
     {
         private static object _locker = new object();
-        static XmlDocument _document;
+        static volatile XmlDocument _document;
 
         /// <summary>
         /// Uses the text from the embedded English resource as the fallback when no translation
@@ -42,8 +42,10 @@ namespace FilteredPageReference
                             doc = reader.ReadToEnd();
                         }
 
-                        _document = new XmlDocument();
-                        _document.LoadXml(doc);
+                        // Published only once loaded, so other threads never see an empty document.
+                        XmlDocument document = new XmlDocument();
+                        document.LoadXml(doc);
+                        _document = document;
                     }
                 }
             }

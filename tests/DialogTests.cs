@@ -73,6 +73,7 @@ namespace FilteredPageReference.Tests
 
         [Theory]
         [InlineData("/Templates/Page.aspx?id=99", PageNotFound)]
+        [InlineData("~/link/0c1d2e3f.aspx", PageNotFound)]
         [InlineData("/Templates/Page.aspx?id=7", "You may not read the page that the link points to.\\n\\nSelect another page.")]
         [InlineData("/Documents/report.txt", "")]
         [InlineData("/Documents/missing.txt", "The document that the link points to does not exist.\\n\\nSelect another document.")]
@@ -83,7 +84,6 @@ namespace FilteredPageReference.Tests
         }
 
         [Theory]
-        [InlineData("~/link/0c1d2e3f.aspx", "", 0)]
         [InlineData("/Documents/report.txt", "", 1)]
         [InlineData("~/Documents/report.txt", "", 1)]
         [InlineData("file://server/share/a.doc", "", 1)]
@@ -102,6 +102,7 @@ namespace FilteredPageReference.Tests
 
         [Theory]
         [InlineData("http://www.example.com/Templates/Page.aspx?id=5", "5")]
+        [InlineData("http://www.example.com/News page/Page.aspx?id=5", "5")]
         [InlineData("http://www.example.org/Templates/Page.aspx?id=5", "")]
         public void OnlyTheSiteHostsGiveAPageLink(string url, string page)
         {

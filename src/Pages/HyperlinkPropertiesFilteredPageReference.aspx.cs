@@ -207,7 +207,7 @@ namespace FilteredPageReference.Pages
 
                 if (IsInternalUrl)
                 {
-                    // The page is looked up from the original url, not the stripped one.
+                    // The page is looked up from the stripped url, the one that parsed as a page.
                     Url u = new Url(url);
                     if (!string.IsNullOrEmpty(u.QueryCollection["epslanguage"]))
                     {
@@ -217,7 +217,7 @@ namespace FilteredPageReference.Pages
                     PageData page = null;
                     try
                     {
-                        page = DataFactory.Instance.GetPage(PageReference.ParseUrl(url));
+                        page = DataFactory.Instance.GetPage(PageReference.ParseUrl(checkValue));
                     }
                     catch (PageNotFoundException)
                     {
@@ -422,9 +422,9 @@ namespace FilteredPageReference.Pages
             get
             {
                 // The checks run in order, so only the first matching message is shown. The page
-                // cases apply only to internal urls and the document cases only to internal
-                // documents.
-                if (IsInternalUrl && PageNotFound)
+                // cases apply only to internal urls and unresolved "~/link/" urls, and the document
+                // cases only to internal documents.
+                if ((IsInternalUrl || IsUnresolvedInternalLink) && PageNotFound)
                 {
                     // TranslateForScript and the escaped "\\n" show that the message is meant for
                     // a script string literal.

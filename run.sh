@@ -29,7 +29,7 @@ start() {
         sleep 2
     done
     if [ "$code" != 200 ]; then echo "The dialog answered $code: see stubs/fastcgi.log" >&2; exit 1; fi
-    echo "The dialog (job 1): $dialog"
+    echo "The dialog: $dialog"
 }
 
 case "$1" in

@@ -120,7 +120,7 @@ namespace FilteredPageReference.Tests
         }
 
         /// <summary>
-        /// Posts the dialog for job 1 back as OK does, with "page in this site" checked and page 5.
+        /// Posts the dialog for a page link back as OK does, with "page in this site" checked and page 5.
         /// </summary>
         [Theory]
         [InlineData("0", "sv", "EPi.GetDialog().returnValue.href = '/Templates/Page.aspx?id=5&epslanguage=sv';")]

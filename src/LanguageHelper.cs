@@ -58,10 +58,7 @@ namespace FilteredPageReference
 
             // A key with no matching node throws NullReferenceException, so every key used must
             // exist in lang_EN.xml.
-            string text = _document.SelectSingleNode("/languages/language" + xpath).InnerText.Trim();    
-
-
-            return text;
+            return _document.SelectSingleNode("/languages/language" + xpath).InnerText.Trim();
         }
     }
 }

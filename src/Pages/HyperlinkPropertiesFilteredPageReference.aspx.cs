@@ -378,9 +378,8 @@ namespace FilteredPageReference.Pages
             // trailing "id=" expects the page id to be appended after it.
             string fprParams = "?fprkey=" + Server.UrlEncode(FPRKey).Replace("'", "%27") + "&fprdata=" + Server.UrlEncode(FPRData).Replace("'", "%27") + "&id=";
 
-            int loc;
             // The search ignores case and only the first occurrence is replaced.
-            loc = html.ToLower().IndexOf(search.ToLower());
+            int loc = html.ToLower().IndexOf(search.ToLower());
 
             if (loc != -1)
             {
